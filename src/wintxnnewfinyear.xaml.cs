@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
-using Shell;
 using System.Data.SqlClient;
 using System.Windows.Threading;
 using System.IO;

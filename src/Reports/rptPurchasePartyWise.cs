@@ -1,0 +1,9 @@
+// Its design (rptPurchasePartyWise.rpt) is not part of this source.
+using CrystalDecisions.CrystalReports.Engine;
+
+namespace Accounts.Reports
+{
+    public class rptPurchasePartyWise : ReportClass
+    {
+    }
+}

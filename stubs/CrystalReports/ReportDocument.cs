@@ -1,0 +1,20 @@
+// Stand-in for the Crystal Reports runtime, written from this program's calls: a report keeps the
+// data it is handed and renders nothing.
+using System.Data;
+
+namespace CrystalDecisions.CrystalReports.Engine
+{
+    public class ReportDocument
+    {
+        public DataSet DataSource { get; private set; }
+
+        public void SetDataSource(DataSet dataSet)
+        {
+            DataSource = dataSet;
+        }
+    }
+
+    public class ReportClass : ReportDocument
+    {
+    }
+}
