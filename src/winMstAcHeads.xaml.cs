@@ -428,7 +428,7 @@ namespace Accounts
             // This pattern is checked against the full text as it would look after the keystroke,
             // so each key is accepted only if the result still matches one of the two
             // alternatives.
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^[-][.][0-9]+$|^[-][0-9]*[.]{0,1}[0-9]*$");
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^[-]?[.][0-9]+$|^[-]?[0-9]*[.]{0,1}[0-9]*$");
             // Whitespace is stripped from the typed text before the check, so spaces never count
             // toward a match.
             string FormattedText = System.Text.RegularExpressions.Regex.Replace(e.Text, @"\s+", "");

@@ -41,10 +41,7 @@ namespace Accounts
         {
             SqlCommand cmd;
             string strSQL;
-            // Quotes are doubled even though @Cond is passed as a parameter, so the procedure
-            // receives the doubled form; for example O'Neil arrives as O''Neil.
             string strCond = txtSearch.Text.Trim();
-            strCond = strCond.Replace("'", "''");
 
             strSQL = "sp_STOCKREPORT";
 
@@ -98,7 +95,6 @@ namespace Accounts
                 SqlCommand cmd;
                 string strSQL;
                 string strCond = txtSearch.Text.Trim();
-                strCond = strCond.Replace("'", "''");
 
                 strSQL = "sp_STOCKREPORT";
 

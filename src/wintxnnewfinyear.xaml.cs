@@ -95,6 +95,16 @@ namespace Accounts
                 cmd.Parameters.AddWithValue("@Backup", sBackup);
                 cmd.ExecuteNonQuery();
 
+                // A restored copy keeps the logical file names of its source, so they are read from
+                // the current database rather than derived from its name.
+                sqltxt = "Select (Select top(1) name from sys.database_files where type=0), (Select top(1) name from sys.database_files where type=1)";
+                cmd = new SqlCommand(sqltxt, clsCommon.con);
+                da = new SqlDataAdapter(cmd);
+                dt = new DataTable();
+                da.Fill(dt);
+                string sDataName = dt.Rows[0][0].ToString();
+                string sLogName = dt.Rows[0][1].ToString();
+
                 // For firm 3 and year code 2024 the name is "Acc32024"; the empty string only
                 // forces string concatenation of the two numbers.
                 string sDBName = "Acc" + clsCommon.giFirmID + "" + iFinCode;
@@ -117,8 +127,7 @@ namespace Accounts
 
                 // MOVE gives the restored copy its own data and log files under DB, and REPLACE
                 // allows overwriting a database of the same name, so the restore does not clash
-                // with the current year's files. The logical file names are taken to be the
-                // database name and the name plus "_log".
+                // with the current year's files. The logical file names are those read above.
                 sqltxt = "RESTORE DATABASE @NewDB FROM DISK =@Backup WITH MOVE @DataName " +
                             "TO @DataFile, MOVE @LogName TO @LogFile, Replace";
 
@@ -127,9 +136,9 @@ namespace Accounts
                 cmd = new SqlCommand(sqltxt, clsCommon.con);
                 cmd.Parameters.AddWithValue("@NewDB", sDBName);
                 cmd.Parameters.AddWithValue("@Backup", sBackup);
-                cmd.Parameters.AddWithValue("@DataName", clsCommon.gsDBName);
+                cmd.Parameters.AddWithValue("@DataName", sDataName);
                 cmd.Parameters.AddWithValue("@DataFile", clsCommon.gsAppPath + "DB\\" + sDBName + ".mdf");
-                cmd.Parameters.AddWithValue("@LogName", clsCommon.gsDBName + "_log");
+                cmd.Parameters.AddWithValue("@LogName", sLogName);
                 cmd.Parameters.AddWithValue("@LogFile", clsCommon.gsAppPath + "DB\\" + sDBName + "_log.ldf");
                 cmd.ExecuteNonQuery();
 
@@ -162,6 +171,13 @@ namespace Accounts
                 cmd.Parameters.AddWithValue("@DBName", sDBName);
                 cmd.Parameters.AddWithValue("@StartDate", ot);
                 cmd.Parameters.AddWithValue("@EndDate", nd);
+                cmd.ExecuteNonQuery();
+
+                // The current year hands on to the new one, so Transfer Balance can open it.
+                sqltxt = "Update FiMstFinYear set NextDBName=@NextDBName where id=@ID";
+                cmd = new SqlCommand(sqltxt, clsCommon.conFirm);
+                cmd.Parameters.AddWithValue("@NextDBName", sDBName);
+                cmd.Parameters.AddWithValue("@ID", clsCommon.giFinYrID);
                 cmd.ExecuteNonQuery();
 
                 MessageBox.Show("New DB Created Successfully", "Success", MessageBoxButton.OK, MessageBoxImage.Information);

@@ -119,10 +119,9 @@ namespace Accounts
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        // The value is computed before the row is processed, so the bar runs from
-                        // 0 up to (n-1)*100/n and never reaches 100; with 4 heads it shows 0, 25,
-                        // 50, 75.
-                        step = (double)(i * 100) / dt.Rows.Count;
+                        // The value counts the row that is shown as done below, so the bar
+                        // reaches 100 with the last head; with 4 heads it shows 25, 50, 75, 100.
+                        step = (double)((i + 1) * 100) / dt.Rows.Count;
                         sqltxt = "Select dbo.funGetClosingBal(@HeadCode)";
                         // The closing balance is computed in the current year's database, and the
                         // update goes to the next year's.
@@ -190,8 +189,8 @@ namespace Accounts
 
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        // With 5 products the bar shows 0, 20, 40, 60, 80.
-                        step = (double)(i * 100) / dt.Rows.Count;
+                        // With 5 products the bar shows 20, 40, 60, 80, 100.
+                        step = (double)((i + 1) * 100) / dt.Rows.Count;
                         sqltxt = "Select dbo.funGetStock(@ProdID)";
                         cmd = new SqlCommand(sqltxt, clsCommon.con);
                         cmd.CommandType = System.Data.CommandType.Text;
