@@ -71,7 +71,9 @@ namespace Accounts
 
         private void menuMstTax_Click(object sender, RoutedEventArgs e)
         {
-            
+            winMstTax w = new winMstTax();
+            w.Owner = this;
+            w.ShowDialog();
         }
 
         private void menuMstCompany_Click(object sender, RoutedEventArgs e)
@@ -90,7 +92,9 @@ namespace Accounts
 
         private void menuMstCity_Click(object sender, RoutedEventArgs e)
         {
-            
+            winMstCity w = new winMstCity();
+            w.Owner = this;
+            w.ShowDialog();
         }
 
         /// <summary>

@@ -116,7 +116,7 @@ namespace Accounts
         /// is allowed, but thousands separators and exponents are not. For example, "12.50" and
         /// "-3" pass, while "1,200" fails.
         /// </summary>
-        private static bool IsNumber(string sValue)
+        internal static bool IsNumber(string sValue)
         {
             decimal dValue;
             return decimal.TryParse(sValue, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out dValue);

@@ -48,6 +48,11 @@ CREATE TABLE dbo.AccMstTax (
     IGST decimal(5,2) NOT NULL
 );
 GO
+CREATE TABLE dbo.AccMstCity (
+    id int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Descr nvarchar(100) NOT NULL
+);
+GO
 CREATE TABLE dbo.AccMstUnit (
     id int NOT NULL PRIMARY KEY,
     Descr nvarchar(50) NOT NULL

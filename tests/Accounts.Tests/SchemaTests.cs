@@ -34,6 +34,7 @@ public class SchemaTests
             ["AccMstCompany"] = "id Code Descr",
             ["AccMstTax"] = "ID Descr CGST SGST IGST",
             ["AccMstUnit"] = "id Descr",
+            ["AccMstCity"] = "id Descr",
             ["AccMstProduct"] = "id CompID HSNCode Descr Rate OPQty TaxID UnitID",
             ["AccTxnJournal"] = "id VrNo VrDate VrType HeadCode Amount Particulars",
             ["AccTxnLedger"] = "id VrNo VrDate VrType HeadCode Amount Particulars",
