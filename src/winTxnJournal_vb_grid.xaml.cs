@@ -442,7 +442,7 @@ namespace Accounts
                     DataRow row = selectedRow.Row;
                     SqlCommand Cmd;
                     // Every row sharing the voucher number and type is deleted, so both legs of a
-                    // voucher go together.
+                    // voucher go together, and so are their ledger postings.
                     string sqlc = "delete from AccTxnJournal where Vrno=@VrNo And VrType=" + piEntryType;
                     if (clsCommon.con.State == ConnectionState.Closed)
                     {
@@ -452,6 +452,8 @@ namespace Accounts
                     // The first grid column holds the voucher number.
                     Cmd.Parameters.AddWithValue("@VrNo", row.ItemArray[0]);
                     Cmd.ExecuteNonQuery();
+                    SqlTransaction lTrans = null;
+                    clsCommon.funcDeleteLedgerPosting(row.ItemArray[0].ToString(), piEntryType.ToString(), ref lTrans);
                     funcFillDataGrid();
                 }
             }

@@ -849,8 +849,8 @@ namespace Accounts
             {
                 string sSql;
 
-                // Only the header row is deleted here. After deletion the form shows the highest
-                // remaining voucher.
+                // The header row and its ledger postings are deleted here. After deletion the form
+                // shows the highest remaining voucher.
                 sSql = "delete from AccTxnPurchase where Vrno=@VrNo";
 
                 if (clsCommon.con.State == ConnectionState.Closed) { clsCommon.con.Open(); }
@@ -858,6 +858,8 @@ namespace Accounts
                 SqlCommand cmd = new SqlCommand(sSql, clsCommon.con);
                 cmd.Parameters.AddWithValue("@VrNo", txtVrno.Text);
                 cmd.ExecuteNonQuery();
+                SqlTransaction trans = null;
+                clsCommon.funcDeleteLedgerPosting(txtVrno.Text, "7", ref trans);
                 funcGetPurchase();
             }
         }

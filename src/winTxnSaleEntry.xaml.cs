@@ -753,6 +753,9 @@ namespace Accounts
                 SqlCommand cmd = new SqlCommand(sql, clsCommon.con);
                 cmd.Parameters.AddWithValue("@VrNo", txtVrno.Text);
                 cmd.ExecuteNonQuery();
+                // The voucher's ledger postings go with it.
+                SqlTransaction trans = null;
+                clsCommon.funcDeleteLedgerPosting(txtVrno.Text, "5", ref trans);
                 funcGetSale();
             }
         }
