@@ -15,6 +15,7 @@ namespace Accounts
         private bool mbUpdateTag = false;
         private bool mbDoubleEntry = false;
         private string msVrNo = "1";
+        private string msID = "";
 
         public winTxnJournal()
         {
@@ -191,8 +192,8 @@ namespace Accounts
             try
             {
                 // This flag flips on every save: a journal voucher's first leg sets it and its
-                // second leg clears it, so two saves make one voucher. Cash entries clear it again
-                // below.
+                // second leg clears it, so two saves make one voucher. Cash entries and updates
+                // clear it again below.
                 if (mbDoubleEntry == false)
                 {
                     mbDoubleEntry = true;
@@ -215,13 +216,28 @@ namespace Accounts
                 }
                 else
                 {
-                    clsCommon.funcUpdateData("AccTxnJournal", sColumns, sValues, Count, ref lTrans, " id=");
+                    // An update rewrites the one row loaded by FillData and starts no second leg.
+                    mbDoubleEntry = false;
+                    clsCommon.funcUpdateData("AccTxnJournal", sColumns, sValues, Count, ref lTrans, " id=" + msID);
+                    if (piEntryType == 1)
+                    {
+                        // The voucher's one Cash mirror row follows its party row.
+                        Cmd = new SqlCommand("Update C Set VrDate=P.VrDate,Amount=-1*P.Amount,Particulars=P.Particulars From AccTxnJournal AS C INNER JOIN AccTxnJournal AS P ON P.id=@ID Where C.VrNo=P.VrNo And C.VrType=1 And C.HeadCode=1", clsCommon.con, lTrans);
+                        Cmd.Parameters.AddWithValue("@ID", msID);
+                        Cmd.ExecuteNonQuery();
+                    }
+                    // The voucher's ledger postings are written again, one for each of its rows.
+                    clsCommon.funcDeleteLedgerPosting(msVrNo, piEntryType.ToString(), ref lTrans);
+                    Cmd = new SqlCommand("Insert Into AccTxnLedger (VrNo,VrDate,VrType,HeadCode,Amount,Particulars) Select VrNo,VrDate,VrType,HeadCode,Amount,Particulars From AccTxnJournal Where VrNo=@VrNo And VrType=@VrType", clsCommon.con, lTrans);
+                    Cmd.Parameters.AddWithValue("@VrNo", msVrNo);
+                    Cmd.Parameters.AddWithValue("@VrType", piEntryType);
+                    Cmd.ExecuteNonQuery();
                 }
 
-                // Cash vouchers (type 1) get a mirror row on head code 1 with the amount negated.
+                // New cash vouchers (type 1) get a mirror row on head code 1 with the amount negated.
                 // For example, a 500 debit to the party adds a -500 credit to head 1 under the
                 // same voucher number.
-                if (piEntryType == 1)
+                if (piEntryType == 1 && mbUpdateTag == false)
                 {
                     // This copies every row with this voucher number and type 1, so it depends on
                     // the party row having just been inserted in the same transaction.
@@ -375,6 +391,35 @@ namespace Accounts
             if (dataGrid.SelectedItem == null) return;
             DataRowView selectedRow = dataGrid.SelectedItem as DataRowView;
             DataRow row = selectedRow.Row;
+            // The grid shows no id, so the row is found by its voucher number, type and head name.
+            // A cash voucher is always edited through its party row, never its Cash mirror.
+            string sqlc = "SELECT A.id, A.HeadCode, B.HeadName, A.Amount, A.Particulars FROM AccTxnJournal AS A INNER JOIN AccMstAcHeads AS B ON A.HeadCode = B.HeadCode"
+                + " Where A.VrNo=@VrNo And A.VrType=@VrType And (A.VrType=1 And A.HeadCode<>1 Or A.VrType<>1 And B.HeadName=@HeadName)";
+            if (clsCommon.con.State == ConnectionState.Closed)
+            {
+                clsCommon.con.Open();
+            }
+            SqlCommand Cmd = new SqlCommand(sqlc, clsCommon.con);
+            Cmd.Parameters.AddWithValue("@VrNo", row.ItemArray[0]);
+            Cmd.Parameters.AddWithValue("@VrType", piEntryType);
+            Cmd.Parameters.AddWithValue("@HeadName", row.ItemArray[1]);
+            SqlDataAdapter adapt = new SqlDataAdapter(Cmd);
+            DataTable ds = new DataTable();
+            adapt.Fill(ds);
+            if (ds.Rows.Count == 0) return;
+
+            msID = ds.Rows[0][0].ToString();
+            msVrNo = row.ItemArray[0].ToString();
+            clsAccountHeads.HeadCode = Convert.ToInt32(ds.Rows[0][1]);
+            clsAccountHeads.HeadName = ds.Rows[0][2].ToString();
+            txtPartyName.Text = clsAccountHeads.HeadName;
+            double dAmount = Convert.ToDouble(ds.Rows[0][3]);
+            txtAmount.Text = Math.Abs(dAmount).ToString();
+            // A credit is stored negative and shown with the toggle checked, as funcSaveData writes it.
+            tbType.IsChecked = dAmount < 0;
+            txtParticulars.Text = ds.Rows[0][4].ToString();
+            mbUpdateTag = true;
+            ChangeFunc(2);
         }
 
         //set the form to fill the data to save on clicking cancel button
