@@ -131,8 +131,6 @@ namespace Accounts
                 sAmount = (-1 * dAmount).ToString();
             }
             sParticulars = txtParticulars.Text.Trim();
-            // Single quotes are doubled because the values are joined straight into SQL text.
-            sParticulars = sParticulars.Replace("'", "''");
 
             if (mbUpdateTag == false)
             {
@@ -187,7 +185,9 @@ namespace Accounts
             Count += 1;
 
             sColumns[Count] = "Particulars";
-            sValues[Count] = "'" + sParticulars + "'";
+            // Single quotes are doubled because the values are joined straight into SQL text; the
+            // ledger posting takes sParticulars as a parameter, as it is.
+            sValues[Count] = "'" + sParticulars.Replace("'", "''") + "'";
 
             try
             {
