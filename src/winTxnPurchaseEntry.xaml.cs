@@ -849,9 +849,10 @@ namespace Accounts
             {
                 string sSql;
 
-                // The header row and its ledger postings are deleted here. After deletion the form
-                // shows the highest remaining voucher.
+                // The header row, its lines and its ledger postings are deleted here. After
+                // deletion the form shows the highest remaining voucher.
                 sSql = "delete from AccTxnPurchase where Vrno=@VrNo";
+                sSql += "; delete from AccTxnPurchaseDtl where Vrno=@VrNo";
 
                 if (clsCommon.con.State == ConnectionState.Closed) { clsCommon.con.Open(); }
 

@@ -745,6 +745,7 @@ namespace Accounts
             if (MessageBox.Show("Are You Sure?", "Confirm", MessageBoxButton.YesNo, MessageBoxImage.Question) ==MessageBoxResult.Yes)
             {
                 string sql = "delete from AccTxnSale where Vrno=@VrNo";
+                sql += "; delete from AccTxnSaleDtl where Vrno=@VrNo";
                 if (clsCommon.con.State == ConnectionState.Closed)
                 {
                     clsCommon.con.Open();
@@ -753,7 +754,7 @@ namespace Accounts
                 SqlCommand cmd = new SqlCommand(sql, clsCommon.con);
                 cmd.Parameters.AddWithValue("@VrNo", txtVrno.Text);
                 cmd.ExecuteNonQuery();
-                // The voucher's ledger postings go with it.
+                // The voucher's lines and ledger postings go with it.
                 SqlTransaction trans = null;
                 clsCommon.funcDeleteLedgerPosting(txtVrno.Text, "5", ref trans);
                 funcGetSale();
