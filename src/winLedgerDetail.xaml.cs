@@ -138,6 +138,10 @@ namespace Accounts
 				case 6:
 					break;
 				case 7:
+					winTxnPurchaseEntry wPurchaseEntry = new winTxnPurchaseEntry();
+					wPurchaseEntry.pmVrNo = iVrNo.ToString();
+					wPurchaseEntry.Owner = this;
+					wPurchaseEntry.ShowDialog();
 					break;
 				case 8:
 					break;

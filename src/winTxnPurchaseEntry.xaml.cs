@@ -35,7 +35,16 @@ namespace Accounts
             ChangeFunc(1);
             funcClearForm();
             FillCombo();
-            funcGetPurchase();
+            // A voucher number handed in by the ledger opens that voucher; otherwise the highest.
+            if (pmVrNo != null && pmVrNo != "")
+            {
+                txtVrno.Text = pmVrNo;
+                funcGetPurchase(" VrNo=@VrNo", "", txtVrno.Text);
+            }
+            else
+            {
+                funcGetPurchase();
+            }
         }
         /// <summary>
         /// This also resets the shared clsAccountHeads party state. Without that reset, the
