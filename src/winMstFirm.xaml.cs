@@ -20,6 +20,9 @@ namespace Accounts
             txtAcNo.Text = "";
             txtIFSC.Text = "";
             txtMobile.Text = "";
+            txtLogo.Text = "";
+            _imageBytes = null;
+            imgLogo.Source = null;
             txtAddress.Focus();
         }
         private bool CheckNull()
@@ -133,6 +136,14 @@ namespace Accounts
                 // This always updates an existing firm row keyed on the selected id; this screen
                 // never inserts a firm.
                 clsCommon.funcUpdateDataFirm("FiMstFirm", FldName, VarValue, i, ref trans, " id=" + cmbFirm.SelectedValue.ToString());
+                // The logo is written only when Browse has read a picture.
+                if (_imageBytes != null)
+                {
+                    System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("update FiMstFirm set Logo=@Logo where id=@id", clsCommon.conFirm, trans);
+                    cmd.Parameters.Add("@Logo", System.Data.SqlDbType.VarBinary, -1).Value = _imageBytes;
+                    cmd.Parameters.AddWithValue("@id", cmbFirm.SelectedValue);
+                    cmd.ExecuteNonQuery();
+                }
                 trans.Commit(); bTrails = false;
                 System.Windows.MessageBox.Show("Data Saved", "Success", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
             }
@@ -195,6 +206,13 @@ namespace Accounts
                 txtAcNo.Text = dt.Rows[0][5].ToString();
                 txtIFSC.Text = dt.Rows[0][6].ToString();
                 txtMobile.Text = dt.Rows[0][7].ToString();
+                // The stored logo is shown; a picture chosen for another firm is dropped.
+                txtLogo.Text = "";
+                _imageBytes = null;
+                SQLCom = new System.Data.SqlClient.SqlCommand("select Logo from FiMstFirm where id=@id", clsCommon.conFirm);
+                SQLCom.Parameters.AddWithValue("@id", cmbFirm.SelectedValue);
+                byte[] bLogo = SQLCom.ExecuteScalar() as byte[];
+                imgLogo.Source = bLogo == null ? null : System.Windows.Media.Imaging.BitmapFrame.Create(new System.IO.MemoryStream(bLogo), System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
             }
         }
 
@@ -221,9 +239,10 @@ namespace Accounts
             bool? result = dlg.ShowDialog();
             if (result == true)
             {
-                // Only the chosen path is shown here; it is not read, stored in _imageBytes or
-                // included in the save.
+                // The picture is read now and shown; Save stores it with the firm.
                 txtLogo.Text = dlg.FileName;
+                _imageBytes = System.IO.File.ReadAllBytes(dlg.FileName);
+                imgLogo.Source = System.Windows.Media.Imaging.BitmapFrame.Create(new System.IO.MemoryStream(_imageBytes), System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
             }
         }
     }

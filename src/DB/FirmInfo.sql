@@ -16,7 +16,8 @@ CREATE TABLE dbo.FiMstFirm (
     BankName nvarchar(100) NULL,
     AcNo nvarchar(50) NULL,
     IFSC nvarchar(50) NULL,
-    Mobile nvarchar(50) NULL
+    Mobile nvarchar(50) NULL,
+    Logo varbinary(max) NULL
 );
 GO
 CREATE TABLE dbo.FiMstFinYear (

@@ -16,7 +16,7 @@ public class SchemaTests
     {
         AssertSchema("FirmInfo.sql", new()
         {
-            ["FiMstFirm"] = "id CompanyName Address PAN GSTIN TagLine BankName AcNo IFSC Mobile",
+            ["FiMstFirm"] = "id CompanyName Address PAN GSTIN TagLine BankName AcNo IFSC Mobile Logo",
             ["FiMstFinYear"] = "id Code Descr CompID DBName StartDate EndDate NextDBName",
             ["FiMstSettings"] = "Code CompId Value",
             ["FiMstUser"] = "id UserName Password",
