@@ -211,8 +211,7 @@ namespace Accounts
                 _imageBytes = null;
                 SQLCom = new System.Data.SqlClient.SqlCommand("select Logo from FiMstFirm where id=@id", clsCommon.conFirm);
                 SQLCom.Parameters.AddWithValue("@id", cmbFirm.SelectedValue);
-                byte[] bLogo = SQLCom.ExecuteScalar() as byte[];
-                imgLogo.Source = bLogo == null ? null : System.Windows.Media.Imaging.BitmapFrame.Create(new System.IO.MemoryStream(bLogo), System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
+                funcShowLogo(SQLCom.ExecuteScalar() as byte[]);
             }
         }
 
@@ -242,8 +241,14 @@ namespace Accounts
                 // The picture is read now and shown; Save stores it with the firm.
                 txtLogo.Text = dlg.FileName;
                 _imageBytes = System.IO.File.ReadAllBytes(dlg.FileName);
-                imgLogo.Source = System.Windows.Media.Imaging.BitmapFrame.Create(new System.IO.MemoryStream(_imageBytes), System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
+                funcShowLogo(_imageBytes);
             }
+        }
+
+        //Show the picture held in bLogo, or none when it is null
+        private void funcShowLogo(byte[] bLogo)
+        {
+            imgLogo.Source = bLogo == null ? null : System.Windows.Media.Imaging.BitmapFrame.Create(new System.IO.MemoryStream(bLogo), System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
         }
     }
 }
