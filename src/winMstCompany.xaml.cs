@@ -237,14 +237,23 @@ namespace Accounts
                     DataRow dr = dlr.Row;
                     SqlCommand cmd;
                     // The delete is sent without checking for products that reference this
-                    // company. Whether it succeeds depends on the database's constraints.
+                    // company. Whether it succeeds depends on the database's constraints; a
+                    // refused delete is shown as an error.
                     string sSql = "delete from AccMstCompany where ID=" + Convert.ToInt32(dr.ItemArray[0]);
-                    if (clsCommon.con.State == ConnectionState.Closed)
+                    try
                     {
-                        clsCommon.con.Open();
+                        if (clsCommon.con.State == ConnectionState.Closed)
+                        {
+                            clsCommon.con.Open();
+                        }
+                        cmd = new SqlCommand(sSql, clsCommon.con);
+                        cmd.ExecuteNonQuery();
                     }
-                    cmd = new SqlCommand(sSql, clsCommon.con);
-                    cmd.ExecuteNonQuery();
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                     funcFillDataGrid();
                 }
             }

@@ -382,12 +382,20 @@ namespace Accounts
                     // This delete runs outside any transaction, and it reads the id from the first
                     // column of the grid.
                     string sSql = "delete from AccMstProduct where ID=" + Convert.ToInt32(dr.ItemArray[0]);
-                    if (clsCommon.con.State == ConnectionState.Closed)
+                    try
                     {
-                        clsCommon.con.Open();
+                        if (clsCommon.con.State == ConnectionState.Closed)
+                        {
+                            clsCommon.con.Open();
+                        }
+                        cmd = new SqlCommand(sSql, clsCommon.con);
+                        cmd.ExecuteNonQuery();
                     }
-                    cmd = new SqlCommand(sSql, clsCommon.con);
-                    cmd.ExecuteNonQuery();
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                     MessageBox.Show("Deleted", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                     funcFillDataGrid();
                 }
