@@ -154,6 +154,7 @@ namespace Accounts
                     conNext.Open();
                 cmd = new SqlCommand(sqltxt, conNext);
                 cmd.ExecuteNonQuery();
+                conNext.Close();
 
                 // For code 2024 the description is "2024-2025", the start date "2024-04-01" and
                 // the end date "2025-03-31"; the year runs April to March.

@@ -17,6 +17,7 @@ namespace Accounts
     {
         #region Varialble
         private SqlConnection conNext = null;
+        private Task tskTransfer = null;
         #endregion
 
         #region Constructor
@@ -39,7 +40,8 @@ namespace Accounts
             {
                 MessageBox.Show("Please Select Transfer Type");
             }
-            else
+            // A transfer still running keeps its connection, so a second click waits for it.
+            else if (tskTransfer == null || tskTransfer.IsCompleted)
                 funcTransfer();
         }
         #endregion
@@ -80,6 +82,7 @@ namespace Accounts
             }
             catch (Exception ex)
             {
+                if (conNext != null) conNext.Close();
                 MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -105,44 +108,55 @@ namespace Accounts
             // The loop runs on a pool thread so the window keeps responding; the controls are
             // therefore only touched through the dispatcher, and the message box is shown from
             // that thread.
-            Task.Run(() =>
+            tskTransfer = Task.Run(() =>
             {
-                if (dt.Rows.Count > 0)
+                try
                 {
-                    // All balances are zeroed first so heads that are not read from the current
-                    // year do not keep a balance copied with the restored database.
-                    sqltxt = "Update AccMstAcHeads set OpeningBal=0";
-                    if (conNext.State == System.Data.ConnectionState.Closed)
-                        conNext.Open();
-                    cmd = new SqlCommand(sqltxt, conNext);
-                    cmd.ExecuteNonQuery();
-
-                    for (int i = 0; i < dt.Rows.Count; i++)
+                    if (dt.Rows.Count > 0)
                     {
-                        // The value counts the row that is shown as done below, so the bar
-                        // reaches 100 with the last head; with 4 heads it shows 25, 50, 75, 100.
-                        step = (double)((i + 1) * 100) / dt.Rows.Count;
-                        sqltxt = "Select dbo.funGetClosingBal(@HeadCode)";
-                        // The closing balance is computed in the current year's database, and the
-                        // update goes to the next year's.
-                        cmd = new SqlCommand(sqltxt, clsCommon.con);
-                        cmd.CommandType = System.Data.CommandType.Text;
-                        cmd.Parameters.AddWithValue("@HeadCode", dt.Rows[i][0].ToString());
-                        object obj = cmd.ExecuteScalar();
-                        double iBal = Convert.ToDouble(obj);
-
-                        sqltxt = "Update AccMstAcHeads set OpeningBal=@Bal where HeadCode=@HeadCode";
+                        // All balances are zeroed first so heads that are not read from the current
+                        // year do not keep a balance copied with the restored database.
+                        sqltxt = "Update AccMstAcHeads set OpeningBal=0";
                         if (conNext.State == System.Data.ConnectionState.Closed)
                             conNext.Open();
                         cmd = new SqlCommand(sqltxt, conNext);
-                        cmd.Parameters.AddWithValue("@Bal", iBal);
-                        cmd.Parameters.AddWithValue("@HeadCode", dt.Rows[i][0]);
                         cmd.ExecuteNonQuery();
-                        UpdateProgressBar(this.Dispatcher, this.pbr, step);
 
+                        for (int i = 0; i < dt.Rows.Count; i++)
+                        {
+                            // The value counts the row that is shown as done below, so the bar
+                            // reaches 100 with the last head; with 4 heads it shows 25, 50, 75, 100.
+                            step = (double)((i + 1) * 100) / dt.Rows.Count;
+                            sqltxt = "Select dbo.funGetClosingBal(@HeadCode)";
+                            // The closing balance is computed in the current year's database, and the
+                            // update goes to the next year's.
+                            cmd = new SqlCommand(sqltxt, clsCommon.con);
+                            cmd.CommandType = System.Data.CommandType.Text;
+                            cmd.Parameters.AddWithValue("@HeadCode", dt.Rows[i][0].ToString());
+                            object obj = cmd.ExecuteScalar();
+                            double iBal = Convert.ToDouble(obj);
+
+                            sqltxt = "Update AccMstAcHeads set OpeningBal=@Bal where HeadCode=@HeadCode";
+                            if (conNext.State == System.Data.ConnectionState.Closed)
+                                conNext.Open();
+                            cmd = new SqlCommand(sqltxt, conNext);
+                            cmd.Parameters.AddWithValue("@Bal", iBal);
+                            cmd.Parameters.AddWithValue("@HeadCode", dt.Rows[i][0]);
+                            cmd.ExecuteNonQuery();
+                            UpdateProgressBar(this.Dispatcher, this.pbr, step);
+
+                        }
                     }
+                    MessageBox.Show("Balance transfered", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
-                MessageBox.Show("Balance transfered", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+                finally
+                {
+                    conNext.Close();
+                }
             }
     );
         }
@@ -175,41 +189,52 @@ namespace Accounts
             DataTable dt = new DataTable();
             da.Fill(dt);
 
-            Task.Run(() =>
+            tskTransfer = Task.Run(() =>
             {
-                if (dt.Rows.Count > 0)
+                try
                 {
-                    // Every opening quantity is cleared before the loop so products not read from
-                    // the current year start at zero.
-                    sqltxt = "Update AccMstProduct set OPQTY=0";
-                    if (conNext.State == System.Data.ConnectionState.Closed)
-                        conNext.Open();
-                    cmd = new SqlCommand(sqltxt, conNext);
-                    cmd.ExecuteNonQuery();
-
-                    for (int i = 0; i < dt.Rows.Count; i++)
+                    if (dt.Rows.Count > 0)
                     {
-                        // With 5 products the bar shows 20, 40, 60, 80, 100.
-                        step = (double)((i + 1) * 100) / dt.Rows.Count;
-                        sqltxt = "Select dbo.funGetStock(@ProdID)";
-                        cmd = new SqlCommand(sqltxt, clsCommon.con);
-                        cmd.CommandType = System.Data.CommandType.Text;
-                        cmd.Parameters.AddWithValue("@ProdID", dt.Rows[i][0].ToString());
-                        object obj = cmd.ExecuteScalar();
-                        double iBal = Convert.ToDouble(obj);
-
-                        sqltxt = "Update AccMstProduct set OPQTY=@Qty where id=@ProdID";
+                        // Every opening quantity is cleared before the loop so products not read from
+                        // the current year start at zero.
+                        sqltxt = "Update AccMstProduct set OPQTY=0";
                         if (conNext.State == System.Data.ConnectionState.Closed)
                             conNext.Open();
                         cmd = new SqlCommand(sqltxt, conNext);
-                        cmd.Parameters.AddWithValue("@Qty", iBal);
-                        cmd.Parameters.AddWithValue("@ProdID", dt.Rows[i][0]);
                         cmd.ExecuteNonQuery();
-                        UpdateProgressBar(this.Dispatcher, this.pbr, step);
 
+                        for (int i = 0; i < dt.Rows.Count; i++)
+                        {
+                            // With 5 products the bar shows 20, 40, 60, 80, 100.
+                            step = (double)((i + 1) * 100) / dt.Rows.Count;
+                            sqltxt = "Select dbo.funGetStock(@ProdID)";
+                            cmd = new SqlCommand(sqltxt, clsCommon.con);
+                            cmd.CommandType = System.Data.CommandType.Text;
+                            cmd.Parameters.AddWithValue("@ProdID", dt.Rows[i][0].ToString());
+                            object obj = cmd.ExecuteScalar();
+                            double iBal = Convert.ToDouble(obj);
+
+                            sqltxt = "Update AccMstProduct set OPQTY=@Qty where id=@ProdID";
+                            if (conNext.State == System.Data.ConnectionState.Closed)
+                                conNext.Open();
+                            cmd = new SqlCommand(sqltxt, conNext);
+                            cmd.Parameters.AddWithValue("@Qty", iBal);
+                            cmd.Parameters.AddWithValue("@ProdID", dt.Rows[i][0]);
+                            cmd.ExecuteNonQuery();
+                            UpdateProgressBar(this.Dispatcher, this.pbr, step);
+
+                        }
                     }
+                    MessageBox.Show("Stock transfered", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
-                MessageBox.Show("Stock transfered", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+                finally
+                {
+                    conNext.Close();
+                }
             }
     );
         }
