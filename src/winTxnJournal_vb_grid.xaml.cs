@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -54,7 +55,7 @@ namespace Accounts
         //Trap null entries before saving data
         private bool CheckNull()
         {
-            if (dtVrDt.Text.Trim() == "")
+            if (dtVrDt.SelectedDate == null)
             {
                 MessageBox.Show("Please Select Date");
                 dtVrDt.Focus();
@@ -122,13 +123,13 @@ namespace Accounts
             }
             if (tbType.IsChecked == false)
             {
-                sAmount = dAmount.ToString();
+                sAmount = dAmount.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
                 // A checked toggle means credit, stored as a negative amount; debits are positive.
                 // The grid splits them back into Debit and Credit columns by sign.
-                sAmount = (-1 * dAmount).ToString();
+                sAmount = (-1 * dAmount).ToString(CultureInfo.InvariantCulture);
             }
             sParticulars = txtParticulars.Text.Trim();
 
@@ -189,6 +190,7 @@ namespace Accounts
             // ledger posting takes sParticulars as a parameter, as it is.
             sValues[Count] = "'" + sParticulars.Replace("'", "''") + "'";
 
+            bool bDoubleEntry = mbDoubleEntry;
             try
             {
                 // This flag flips on every save: a journal voucher's first leg sets it and its
@@ -246,7 +248,7 @@ namespace Accounts
                     Cmd.ExecuteNonQuery();
                     // The ledger posting for the cash side repeats the negation, keeping it in
                     // step with the mirrored journal row.
-                    clsCommon.funcLedgerPosting(msVrNo, sVrDate, piEntryType.ToString(), "1", (-1 * Convert.ToDouble(sAmount)).ToString(), sParticulars, ref lTrans);
+                    clsCommon.funcLedgerPosting(msVrNo, sVrDate, piEntryType.ToString(), "1", (-1 * Convert.ToDouble(sAmount, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture), sParticulars, ref lTrans);
                     mbDoubleEntry = false;
                 }
 
@@ -277,6 +279,11 @@ namespace Accounts
                 if (trnFlag == true)
                 {
                     lTrans.Rollback();
+                }
+                // Nothing was saved, so the flag goes back and the same leg is entered again.
+                if (trnFlag == true || lTrans == null)
+                {
+                    mbDoubleEntry = bDoubleEntry;
                 }
                 MessageBox.Show(ex.Message.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
