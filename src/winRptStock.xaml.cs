@@ -66,9 +66,8 @@ namespace Accounts
 
         private void cmdShow_Click(object sender, RoutedEventArgs e)
         {
-            // The check is on the typed text rather than SelectedDate, so text the picker cannot
-            // parse gets past it and SelectedDate.Value then throws.
-            if (dtAsOn.Text.Trim() == "")
+            // The check is on SelectedDate, so text the picker cannot parse is refused as well.
+            if (dtAsOn.SelectedDate == null)
             {
                 MessageBox.Show("Please Select Date");
                 dtAsOn.Focus();
@@ -85,7 +84,7 @@ namespace Accounts
         /// </summary>
         private void cmdPrint_Click(object sender, RoutedEventArgs e)
         {
-            if (dtAsOn.Text.Trim() == "")
+            if (dtAsOn.SelectedDate == null)
             {
                 MessageBox.Show("Please Select Date");
                 dtAsOn.Focus();

@@ -145,10 +145,17 @@ namespace Accounts
 
         private Boolean CheckNull()
         {
-            if (dtVrDt.Text.Trim() == "")
+            if (dtVrDt.SelectedDate == null)
             {
                 MessageBox.Show("Please Select Date");
                 dtVrDt.Focus();
+                return false;
+            }
+
+            if (dtInvDt.SelectedDate == null)
+            {
+                MessageBox.Show("Please Select Invoice Date");
+                dtInvDt.Focus();
                 return false;
             }
 

@@ -138,7 +138,7 @@ namespace Accounts
 
         private bool CheckNull()
         {
-            if(dtVrDt.Text.Trim()=="")
+            if(dtVrDt.SelectedDate==null)
             {
                 MessageBox.Show("Please Select Date");
                 dtVrDt.Focus();
