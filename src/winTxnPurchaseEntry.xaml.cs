@@ -713,8 +713,8 @@ namespace Accounts
                 }
                 else
                 {
-                    ICGST = Math.Round(dTAmt * dCGST / (dCGST + 100), 2);
-                    ISGST = Math.Round(dTAmt * dSGST / (dSGST + 100), 2);
+                    ICGST = Math.Round(dTAmt * dCGST / (dCGST + dSGST + 100), 2);
+                    ISGST = Math.Round(dTAmt * dSGST / (dCGST + dSGST + 100), 2);
                     IIGST = 0;
                 }
                 // Here the taxable box is overwritten with the amount net of tax, and the total

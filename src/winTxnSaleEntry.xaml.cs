@@ -610,8 +610,8 @@ namespace Accounts
                 }
                 else
                 {
-                    dCGSTAmt = Math.Round(dTaxableAmt * dCGST / (dCGST + 100),2);
-                    dSGSTAmt = Math.Round(dTaxableAmt * dSGST / (dSGST + 100),2);
+                    dCGSTAmt = Math.Round(dTaxableAmt * dCGST / (dCGST + dSGST + 100),2);
+                    dSGSTAmt = Math.Round(dTaxableAmt * dSGST / (dCGST + dSGST + 100),2);
                     dIGSTAmt = 0;
                 }
                 txtTaxableAmt.Text = Math.Round(dTaxableAmt - dCGSTAmt - dSGSTAmt - dIGSTAmt,2).ToString();
