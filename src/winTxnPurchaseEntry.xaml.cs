@@ -637,7 +637,8 @@ namespace Accounts
             if (txtRate.Text.Trim() == "") return;
             if (txtQty.Text.Trim() == "") return;
 
-            double dRate = Convert.ToDouble(txtRate.Text.Trim());
+            // The box filter lets a lone "." through, which does not parse yet.
+            if (!double.TryParse(txtRate.Text.Trim(), out double dRate)) return;
             double dQty = Convert.ToDouble(txtQty.Text.Trim());
 
             txtAmount.Text = Math.Round(dRate * dQty, 2).ToString();
@@ -645,7 +646,7 @@ namespace Accounts
             // An empty discount is written back as "0" so the conversion below does not fail.
             txtDiscount.Text = txtDiscount.Text.Trim() == "" ? "0" : txtDiscount.Text.Trim();
 
-            double dDiscount = Convert.ToDouble(txtDiscount.Text.Trim());
+            if (!double.TryParse(txtDiscount.Text.Trim(), out double dDiscount)) return;
 
             double dTAmt = Math.Round(Convert.ToDouble(txtAmount.Text.Trim()) - dDiscount, 2);
 

@@ -534,12 +534,15 @@ namespace Accounts
             if (txtQty.Text.Trim() == "")
                 return;
                 
-            double dRate = Convert.ToDouble(txtRate.Text.Trim());
+            // The box filter lets a lone "." through, which does not parse yet.
+            if (!double.TryParse(txtRate.Text.Trim(), out double dRate))
+                return;
             double dQty = Convert.ToDouble(txtQty.Text.Trim());
             txtAmount.Text = (Math.Round((dRate * dQty), 2)).ToString();
 
             txtDiscount.Text = (txtDiscount.Text.Trim() == "") ? "0" : txtDiscount.Text.Trim();
-            double dDiscount = Convert.ToDouble(txtDiscount.Text);
+            if (!double.TryParse(txtDiscount.Text, out double dDiscount))
+                return;
             double dTaxableAmt = Math.Round((Convert.ToDouble(txtAmount.Text.Trim()) - dDiscount),2);
             txtTaxableAmt.Text = (dTaxableAmt).ToString();
             
