@@ -559,6 +559,7 @@ namespace Accounts
                 }
 
                 trans.Commit();
+                lTransStart = false;
 
 
 
@@ -569,8 +570,6 @@ namespace Accounts
                 funcGetTotal();
                 cmbProduct.Focus();
 
-
-                lTransStart = false;
 
 
                 MessageBox.Show("Data Saved", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -469,11 +469,11 @@ namespace Accounts
                 }
 
                 trans.Commit();
+                flag = false;
                 funcClearDtl();
                 funcFillDataGrid();
                 funcGetTotal();
                 cmbProduct.Focus();
-                flag = false;
                 MessageBox.Show("Data Saved", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
                 mbDtlUpdateTag = false;
