@@ -207,8 +207,10 @@ namespace Accounts
             winCRViewer _crv = new winCRViewer();
             _crv.CR.ViewerCore.ReportSource = cryRpt;
             _crv.CR.ViewerCore.ParameterFieldInfo = paramFields;
-            // The viewer is shown modally, so this window waits until the report is closed.
+            // The viewer is shown modally, so this window waits until the report is closed, and the
+            // report is then released.
             _crv.ShowDialog();
+            cryRpt.Close();
 
         }
 

@@ -197,6 +197,7 @@ namespace Accounts
             _crv.CR.ViewerCore.ReportSource = cryRpt;
             _crv.CR.ViewerCore.ParameterFieldInfo = paramFields;
             _crv.ShowDialog();
+            cryRpt.Close();
 
         }
 

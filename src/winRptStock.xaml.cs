@@ -137,6 +137,7 @@ namespace Accounts
                 _crv.CR.ViewerCore.ReportSource = rpt;
                 _crv.CR.ViewerCore.ParameterFieldInfo = paramFields;
                 _crv.ShowDialog();
+                rpt.Close();
             }
         }
 

@@ -1023,6 +1023,7 @@ namespace Accounts
                 winCRViewer CR = new winCRViewer();
                 CR.CR.ViewerCore.ReportSource = rpt;
                 CR.ShowDialog();
+                rpt.Close();
                 
             }
             else
@@ -1032,6 +1033,7 @@ namespace Accounts
                 winCRViewer CR = new winCRViewer();
                 CR.CR.ViewerCore.ReportSource = rpt;
                 CR.ShowDialog();
+                rpt.Close();
             }
         }
 

@@ -12,6 +12,11 @@ namespace CrystalDecisions.CrystalReports.Engine
         {
             DataSource = dataSet;
         }
+
+        public void Close()
+        {
+            DataSource = null;
+        }
     }
 
     public class ReportClass : ReportDocument
