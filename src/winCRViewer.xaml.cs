@@ -11,5 +11,12 @@ namespace Accounts
         {
             InitializeComponent();
         }
+
+        //The report handed to the viewer is released when the viewer closes
+        protected override void OnClosed(System.EventArgs e)
+        {
+            (CR.ViewerCore.ReportSource as CrystalDecisions.CrystalReports.Engine.ReportDocument)?.Close();
+            base.OnClosed(e);
+        }
     }
 }

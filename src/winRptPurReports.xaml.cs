@@ -207,10 +207,8 @@ namespace Accounts
             winCRViewer _crv = new winCRViewer();
             _crv.CR.ViewerCore.ReportSource = cryRpt;
             _crv.CR.ViewerCore.ParameterFieldInfo = paramFields;
-            // The viewer is shown modally, so this window waits until the report is closed, and the
-            // report is then released.
+            // The viewer is shown modally, so this window waits until the report is closed.
             _crv.ShowDialog();
-            cryRpt.Close();
 
         }
 

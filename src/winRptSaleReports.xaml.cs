@@ -197,7 +197,6 @@ namespace Accounts
             _crv.CR.ViewerCore.ReportSource = cryRpt;
             _crv.CR.ViewerCore.ParameterFieldInfo = paramFields;
             _crv.ShowDialog();
-            cryRpt.Close();
 
         }
 

@@ -137,7 +137,6 @@ namespace Accounts
                 _crv.CR.ViewerCore.ReportSource = rpt;
                 _crv.CR.ViewerCore.ParameterFieldInfo = paramFields;
                 _crv.ShowDialog();
-                rpt.Close();
             }
         }
 

@@ -1023,7 +1023,6 @@ namespace Accounts
                 winCRViewer CR = new winCRViewer();
                 CR.CR.ViewerCore.ReportSource = rpt;
                 CR.ShowDialog();
-                rpt.Close();
                 
             }
             else
@@ -1033,7 +1032,6 @@ namespace Accounts
                 winCRViewer CR = new winCRViewer();
                 CR.CR.ViewerCore.ReportSource = rpt;
                 CR.ShowDialog();
-                rpt.Close();
             }
         }
 
