@@ -25,11 +25,11 @@ namespace Accounts
         bool mbDtlUpdateTag = false;
         int miSaleDtlID = 0;
 
-        String ap;
+        String msVrNo;
         public String pmVrNo
         {
-            get { return ap; }
-            set { ap = value; }
+            get { return msVrNo; }
+            set { msVrNo = value; }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -199,7 +199,7 @@ namespace Accounts
             }
             String sVrNo, sVrDate, sHeadCode, sAddress, sTotalAmount, sTotalDiscount, sTotalTaxableAmt, sTotalCGST, sTotalSGST, sTotalIGST, sNetAmt;
             SqlTransaction trans = null;
-            bool flag = false;
+            bool lTransStart = false;
 
             sVrNo = txtVrno.Text.Trim();
             sVrDate = dtVrDt.SelectedDate.Value.ToString("yyyy-MM-dd");
@@ -257,7 +257,7 @@ namespace Accounts
                     clsCommon.con.Open();
                 }
                 trans = clsCommon.con.BeginTransaction();
-                flag = true;
+                lTransStart = true;
 
                 if (!mbUpdateTag)
                 {
@@ -270,7 +270,7 @@ namespace Accounts
                 LedgerPosting(sVrNo,sVrDate,sHeadCode,sNetAmt,ref trans);
 
                 trans.Commit();
-                flag = false;
+                lTransStart = false;
                 MessageBox.Show("Data Saved", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 
                 ChangeFunc(1);
@@ -278,7 +278,7 @@ namespace Accounts
             }
             catch (Exception ex)
             {
-                if (flag == true)
+                if (lTransStart)
                 {
                     trans.Rollback();
                 }
@@ -396,7 +396,7 @@ namespace Accounts
             }
             String sVrNo, sRate,sQty, sAmount, sDiscount, sTaxableAmt, sCGST, sSGST, sIGST, sTotalAmt;
             SqlTransaction trans = null;
-            bool flag = false;
+            bool lTransStart = false;
 
             sVrNo = txtVrno.Text.Trim();
             sRate = txtRate.Text.Trim();
@@ -457,7 +457,7 @@ namespace Accounts
                     clsCommon.con.Open();
                 }
                 trans = clsCommon.con.BeginTransaction();
-                flag = true;
+                lTransStart = true;
 
                 if (!mbDtlUpdateTag)
                 {
@@ -469,7 +469,7 @@ namespace Accounts
                 }
 
                 trans.Commit();
-                flag = false;
+                lTransStart = false;
                 funcClearDtl();
                 funcFillDataGrid();
                 funcGetTotal();
@@ -480,7 +480,7 @@ namespace Accounts
             }
             catch (Exception ex)
             {
-                if (flag == true)
+                if (lTransStart)
                 {
                     trans.Rollback();
                 }
