@@ -86,7 +86,7 @@ namespace Accounts
 
             int iIGST = 0;
             System.Data.SqlClient.SqlTransaction trans = null;
-            bool bTrails = false;
+            bool bTransStart = false;
             if (!mbUpdateTag)
             {
                 // The next code is read before the transaction begins, so two screens saving at
@@ -189,7 +189,7 @@ namespace Accounts
                 trans = clsCommon.con.BeginTransaction();
                 // This flag is set only after BeginTransaction succeeds, so the catch block rolls
                 // back only a transaction that really exists.
-                bTrails = true;
+                bTransStart = true;
                 if (!mbUpdateTag)
                 {
                     clsCommon.funcInsertData("AccMstAcHeads", FldName, VarValue, i, ref trans);
@@ -200,7 +200,7 @@ namespace Accounts
                 }
                 // The flag is cleared right after Commit, so a failure while refreshing the screen
                 // does not try to roll back a committed transaction.
-                trans.Commit(); bTrails = false;
+                trans.Commit(); bTransStart = false;
                 System.Windows.MessageBox.Show("Data Saved", "Success", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 // ChangeFunc and funcClearForm together return the screen to add mode, with the
                 // button reading Save and mbUpdateTag reset to false.
@@ -210,7 +210,7 @@ namespace Accounts
             }
             catch (System.Exception ex)
             {
-                if (bTrails)
+                if (bTransStart)
                 {
                     trans.Rollback();
                 }

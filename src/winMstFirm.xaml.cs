@@ -66,7 +66,7 @@ namespace Accounts
         private void funcSaveData()                     //Function For Save Data
         {
             System.Data.SqlClient.SqlTransaction trans = null;
-            bool bTrails = false;
+            bool bTransStart = false;
             if (!CheckNull())                           //Null Check
             {
                 return;
@@ -132,7 +132,7 @@ namespace Accounts
                     clsCommon.conFirm.Open();
                 }
                 trans = clsCommon.conFirm.BeginTransaction();
-                bTrails = true;
+                bTransStart = true;
                 // This always updates an existing firm row keyed on the selected id; this screen
                 // never inserts a firm.
                 clsCommon.funcUpdateDataFirm("FiMstFirm", FldName, VarValue, i, ref trans, " id=" + cmbFirm.SelectedValue.ToString());
@@ -144,12 +144,12 @@ namespace Accounts
                     cmd.Parameters.AddWithValue("@id", cmbFirm.SelectedValue);
                     cmd.ExecuteNonQuery();
                 }
-                trans.Commit(); bTrails = false;
+                trans.Commit(); bTransStart = false;
                 System.Windows.MessageBox.Show("Data Saved", "Success", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
             }
             catch (System.Exception ex)
             {
-                if (bTrails)
+                if (bTransStart)
                 {
                     trans.Rollback();
                 }
