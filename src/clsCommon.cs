@@ -402,8 +402,8 @@ namespace Accounts
             adap.Fill(dtbl);
             if (dtbl.Rows.Count > 0)
             {
-                int iCancelled = Convert.ToInt32(dtbl.Rows[0][0]);
-                if (iCancelled > 0)
+                int iCount = Convert.ToInt32(dtbl.Rows[0][0]);
+                if (iCount > 0)
                 {
                     return true;
                 }
