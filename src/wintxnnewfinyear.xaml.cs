@@ -158,20 +158,20 @@ namespace Accounts
 
                 // For code 2024 the description is "2024-2025", the start date "2024-04-01" and
                 // the end date "2025-03-31"; the year runs April to March.
-                int i = iFinCode + 1;
-                string nt = iFinCode + "-" + i;
-                string ot = iFinCode + "-04-01";
-                string nd = i + "-03-31";
+                int iEndYear = iFinCode + 1;
+                string sDescr = iFinCode + "-" + iEndYear;
+                string sStartDate = iFinCode + "-04-01";
+                string sEndDate = iEndYear + "-03-31";
                 sqltxt = "Insert into FiMstFinYear (Code, Descr ,CompID,DBName,StartDate,EndDate) Values (@Code,@Descr,@CompID,@DBName,@StartDate,@EndDate)";
                 if (clsCommon.conFirm.State == System.Data.ConnectionState.Closed)
                     clsCommon.conFirm.Open();
                 cmd = new SqlCommand(sqltxt, clsCommon.conFirm);
                 cmd.Parameters.AddWithValue("@Code", iFinCode);
-                cmd.Parameters.AddWithValue("@Descr", nt);
+                cmd.Parameters.AddWithValue("@Descr", sDescr);
                 cmd.Parameters.AddWithValue("@CompID", clsCommon.giFirmID);
                 cmd.Parameters.AddWithValue("@DBName", sDBName);
-                cmd.Parameters.AddWithValue("@StartDate", ot);
-                cmd.Parameters.AddWithValue("@EndDate", nd);
+                cmd.Parameters.AddWithValue("@StartDate", sStartDate);
+                cmd.Parameters.AddWithValue("@EndDate", sEndDate);
                 cmd.ExecuteNonQuery();
 
                 // The current year hands on to the new one, so Transfer Balance can open it.
