@@ -134,13 +134,13 @@ namespace Accounts
                             cmd.CommandType = System.Data.CommandType.Text;
                             cmd.Parameters.AddWithValue("@HeadCode", dt.Rows[i][0].ToString());
                             object obj = cmd.ExecuteScalar();
-                            double iBal = Convert.ToDouble(obj);
+                            double dBal = Convert.ToDouble(obj);
 
                             sqltxt = "Update AccMstAcHeads set OpeningBal=@Bal where HeadCode=@HeadCode";
                             if (conNext.State == System.Data.ConnectionState.Closed)
                                 conNext.Open();
                             cmd = new SqlCommand(sqltxt, conNext);
-                            cmd.Parameters.AddWithValue("@Bal", iBal);
+                            cmd.Parameters.AddWithValue("@Bal", dBal);
                             cmd.Parameters.AddWithValue("@HeadCode", dt.Rows[i][0]);
                             cmd.ExecuteNonQuery();
                             UpdateProgressBar(this.Dispatcher, this.pbr, step);
@@ -212,13 +212,13 @@ namespace Accounts
                             cmd.CommandType = System.Data.CommandType.Text;
                             cmd.Parameters.AddWithValue("@ProdID", dt.Rows[i][0].ToString());
                             object obj = cmd.ExecuteScalar();
-                            double iBal = Convert.ToDouble(obj);
+                            double dQty = Convert.ToDouble(obj);
 
                             sqltxt = "Update AccMstProduct set OPQTY=@Qty where id=@ProdID";
                             if (conNext.State == System.Data.ConnectionState.Closed)
                                 conNext.Open();
                             cmd = new SqlCommand(sqltxt, conNext);
-                            cmd.Parameters.AddWithValue("@Qty", iBal);
+                            cmd.Parameters.AddWithValue("@Qty", dQty);
                             cmd.Parameters.AddWithValue("@ProdID", dt.Rows[i][0]);
                             cmd.ExecuteNonQuery();
                             UpdateProgressBar(this.Dispatcher, this.pbr, step);
