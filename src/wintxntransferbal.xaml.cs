@@ -133,8 +133,7 @@ namespace Accounts
                             cmd = new SqlCommand(sqltxt, clsCommon.con);
                             cmd.CommandType = System.Data.CommandType.Text;
                             cmd.Parameters.AddWithValue("@HeadCode", dt.Rows[i][0].ToString());
-                            object obj = cmd.ExecuteScalar();
-                            double dBal = Convert.ToDouble(obj);
+                            double dBal = Convert.ToDouble(cmd.ExecuteScalar());
 
                             sqltxt = "Update AccMstAcHeads set OpeningBal=@Bal where HeadCode=@HeadCode";
                             if (conNext.State == System.Data.ConnectionState.Closed)
@@ -211,8 +210,7 @@ namespace Accounts
                             cmd = new SqlCommand(sqltxt, clsCommon.con);
                             cmd.CommandType = System.Data.CommandType.Text;
                             cmd.Parameters.AddWithValue("@ProdID", dt.Rows[i][0].ToString());
-                            object obj = cmd.ExecuteScalar();
-                            double dQty = Convert.ToDouble(obj);
+                            double dQty = Convert.ToDouble(cmd.ExecuteScalar());
 
                             sqltxt = "Update AccMstProduct set OPQTY=@Qty where id=@ProdID";
                             if (conNext.State == System.Data.ConnectionState.Closed)
