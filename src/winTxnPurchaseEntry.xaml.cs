@@ -682,7 +682,7 @@ namespace Accounts
             }
             // The tax rates come from the AccMstTax row, not from the combo text. If no row is
             // found, all three rates stay 0 and the line carries no tax.
-            double ICGST, ISGST, IIGST;
+            double dCGSTAmt, dSGSTAmt, dIGSTAmt;
             // When giPurchaseTax is 0, tax is added on top of the taxable amount. For example,
             // 1000 at CGST 9 and SGST 9 gives 90 + 90, and a total of 1180.
             if (clsCommon.giPurchaseTax == 0)
@@ -691,38 +691,38 @@ namespace Accounts
                 // each at its own rate.
                 if (clsAccountHeads.IGSTTag == true)
                 {
-                    ICGST = 0; ISGST = 0; IIGST = Math.Round(dTAmt * dIGST / 100, 2);
+                    dCGSTAmt = 0; dSGSTAmt = 0; dIGSTAmt = Math.Round(dTAmt * dIGST / 100, 2);
                 }
                 else
                 {
-                    ICGST = Math.Round(dTAmt * dCGST / 100, 2);
-                    ISGST = Math.Round(dTAmt * dSGST / 100, 2);
-                    IIGST = 0;
+                    dCGSTAmt = Math.Round(dTAmt * dCGST / 100, 2);
+                    dSGSTAmt = Math.Round(dTAmt * dSGST / 100, 2);
+                    dIGSTAmt = 0;
                 }
 
-                txtCGST.Text = ICGST.ToString();
-                txtSGST.Text = ISGST.ToString();
-                txtIGST.Text = IIGST.ToString();
-                txtTotalAmt.Text = Math.Round(dTAmt + ICGST + ISGST + IIGST, 2).ToString();
+                txtCGST.Text = dCGSTAmt.ToString();
+                txtSGST.Text = dSGSTAmt.ToString();
+                txtIGST.Text = dIGSTAmt.ToString();
+                txtTotalAmt.Text = Math.Round(dTAmt + dCGSTAmt + dSGSTAmt + dIGSTAmt, 2).ToString();
             }
             else
             {
                 if (clsAccountHeads.IGSTTag == true)
                 {
-                    ICGST = 0; ISGST = 0; IIGST = Math.Round(dTAmt * dIGST / (dIGST + 100), 2);
+                    dCGSTAmt = 0; dSGSTAmt = 0; dIGSTAmt = Math.Round(dTAmt * dIGST / (dIGST + 100), 2);
                 }
                 else
                 {
-                    ICGST = Math.Round(dTAmt * dCGST / (dCGST + dSGST + 100), 2);
-                    ISGST = Math.Round(dTAmt * dSGST / (dCGST + dSGST + 100), 2);
-                    IIGST = 0;
+                    dCGSTAmt = Math.Round(dTAmt * dCGST / (dCGST + dSGST + 100), 2);
+                    dSGSTAmt = Math.Round(dTAmt * dSGST / (dCGST + dSGST + 100), 2);
+                    dIGSTAmt = 0;
                 }
                 // Here the taxable box is overwritten with the amount net of tax, and the total
                 // stays at the entered amount.
-                txtTaxableAmt.Text = Math.Round(dTAmt - ICGST - ISGST - IIGST, 2).ToString();
-                txtCGST.Text = ICGST.ToString();
-                txtSGST.Text = ISGST.ToString();
-                txtIGST.Text = IIGST.ToString();
+                txtTaxableAmt.Text = Math.Round(dTAmt - dCGSTAmt - dSGSTAmt - dIGSTAmt, 2).ToString();
+                txtCGST.Text = dCGSTAmt.ToString();
+                txtSGST.Text = dSGSTAmt.ToString();
+                txtIGST.Text = dIGSTAmt.ToString();
                 txtTotalAmt.Text = dTAmt.ToString();
             }
 
