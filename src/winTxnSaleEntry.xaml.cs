@@ -538,13 +538,13 @@ namespace Accounts
             if (!double.TryParse(txtRate.Text.Trim(), out double dRate))
                 return;
             double dQty = Convert.ToDouble(txtQty.Text.Trim());
-            txtAmount.Text = (Math.Round((dRate * dQty), 2)).ToString();
+            txtAmount.Text = Math.Round(dRate * dQty, 2).ToString();
 
             txtDiscount.Text = (txtDiscount.Text.Trim() == "") ? "0" : txtDiscount.Text.Trim();
             if (!double.TryParse(txtDiscount.Text, out double dDiscount))
                 return;
-            double dTaxableAmt = Math.Round((Convert.ToDouble(txtAmount.Text.Trim()) - dDiscount),2);
-            txtTaxableAmt.Text = (dTaxableAmt).ToString();
+            double dTaxableAmt = Math.Round(Convert.ToDouble(txtAmount.Text.Trim()) - dDiscount,2);
+            txtTaxableAmt.Text = dTaxableAmt.ToString();
             
             if (clsAccountHeads.HeadCode == 0)
                 return;
@@ -595,10 +595,10 @@ namespace Accounts
                     dSGSTAmt = Math.Round(dTaxableAmt * dSGST / 100,2);
                     dIGSTAmt = 0;
                 }
-                txtCGST.Text = (dCGSTAmt).ToString();
-                txtSGST.Text = (dSGSTAmt).ToString();
-                txtIGST.Text = (dIGSTAmt).ToString();
-                txtTotalAmt.Text = (Math.Round(dTaxableAmt + dCGSTAmt + dSGSTAmt + dIGSTAmt,2)).ToString();
+                txtCGST.Text = dCGSTAmt.ToString();
+                txtSGST.Text = dSGSTAmt.ToString();
+                txtIGST.Text = dIGSTAmt.ToString();
+                txtTotalAmt.Text = Math.Round(dTaxableAmt + dCGSTAmt + dSGSTAmt + dIGSTAmt,2).ToString();
             }
             else
             {
